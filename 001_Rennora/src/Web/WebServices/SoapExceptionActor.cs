@@ -1,0 +1,13 @@
+namespace Rennora.Web.WebServices
+{
+    /// <summary>
+    /// The SOAP exception actor.
+    /// </summary>
+    public class SoapExceptionActor
+    {
+        /// <summary>
+        /// The authentication.
+        /// </summary>
+        public const string Authentication = "AUTHENTICATION";
+    }
+}

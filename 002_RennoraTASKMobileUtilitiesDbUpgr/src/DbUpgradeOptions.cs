@@ -1,0 +1,13 @@
+namespace Rennora.TASKMobile.Utilities.DbUpgradeTools
+{
+	/// <summary>
+	/// Switches that adjust how a database upgrade runs.
+	/// </summary>
+	public enum DbUpgradeOptions
+	{
+		PreserveCustomIndexes,
+		IgnoreDifferencesOnlyInTarget,
+		SkipPreScripts,
+		SkipPostScripts
+	}
+}

@@ -1,0 +1,50 @@
+using Rennora.TASKMobile.Utilities.DbUpgradeTools;
+using Rennora.TASKMobile.Utilities.DbUpgradeTools.DbUpgradeProviders;
+using System.Collections.Generic;
+using System.Text;
+namespace RaldaRo.DbUpgrade.SqlPackage
+{
+    /// <summary>
+    /// Upgrade provider that publishes a .dacpac package through SqlPackage and runs loose script
+    /// files through ScriptExecutor.
+    /// </summary>
+    public class SqlPackageDbUpgradeProvider : DbUpgradeProviderBase
+    {
+        private readonly SqlPackageSchemaApplier schemaApplier = new SqlPackageSchemaApplier();
+
+        public SqlPackageDbUpgradeProvider(DatabaseConfiguration dbConfig, StringBuilder logger) : base(dbConfig, logger)
+        { }
+
+        public override string SourceFileExtension
+        {
+            get { return ".dacpac"; }
+        }
+
+        public override void ExecuteScripts(List<string> scriptFiles)
+        {
+            // A null or empty list returns without opening a connection; an empty block list would
+            // also divide by zero in the progress calculation.
+            if (scriptFiles == null || scriptFiles.Count == 0) return;
+
+            var executor = new ScriptExecutor(scriptFiles, DbConfig.Connection.Server, DbConfig.Connection.Database,
+                DbConfig.Connection.Username, DbConfig.Connection.Password);
+            try
+            {
+                executor.StatusUpdate += HandleComparerStatusUpdate;
+                executor.ApplyChanges();
+            }
+            finally
+            {
+                executor.StatusUpdate -= HandleComparerStatusUpdate;
+                // The executor log is copied in finally, so messages printed before a failure are
+                // still kept.
+                Logger.AppendLine(executor.GetLog());
+            }
+        }
+
+        public override void ExecuteSchemaUpgrade()
+        {
+            schemaApplier.Execute(this, DbConfig, Logger, OnUpdateStatus, Options);
+        }
+    }
+}
