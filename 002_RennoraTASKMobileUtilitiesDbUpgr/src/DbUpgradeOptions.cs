@@ -8,6 +8,7 @@ namespace Rennora.TASKMobile.Utilities.DbUpgradeTools
 		PreserveCustomIndexes,
 		IgnoreDifferencesOnlyInTarget,
 		SkipPreScripts,
-		SkipPostScripts
+		SkipPostScripts,
+		AllowDataDeletions
 	}
 }

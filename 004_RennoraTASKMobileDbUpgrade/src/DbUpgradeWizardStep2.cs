@@ -92,7 +92,7 @@ namespace Rennora.TASKMobile.DbUpgrade
                 dbUpgradeOptions.Add(DbUpgradeOptions.AllowDataDeletions);
 
                 if (dbUpConfig.PreserveCustomIndexes)
-                    dbUpgradeOptions.Add(DbUpgradeOptions.PreserverIndexes);
+                    dbUpgradeOptions.Add(DbUpgradeOptions.PreserveCustomIndexes);
 
                 IDbUpgradeProvider dbUpgradeProvider;
                 // A new provider is created per database, and all of them append to the same

@@ -1,6 +1,7 @@
 using Rennora.TASKMobile.Utilities.DbUpgradeTools;
 using Rennora.TASKMobile.Utilities.DbUpgradeTools.DbUpgradeProviders;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 namespace RaldaRo.DbUpgrade.SqlPackage
 {
@@ -13,7 +14,17 @@ namespace RaldaRo.DbUpgrade.SqlPackage
         private readonly SqlPackageSchemaApplier schemaApplier = new SqlPackageSchemaApplier();
 
         public SqlPackageDbUpgradeProvider(DatabaseConfiguration dbConfig, StringBuilder logger) : base(dbConfig, logger)
-        { }
+        {
+            // The base has added the pre-scripts step; the schema publish and the post-scripts follow.
+            UpgradeSteps.Add(new KeyValuePair<string, UpgradeStep>("Schema Upgrade", ExecuteSchemaUpgrade));
+            if (DbConfig.PostScripts?.Any() == true && !DbConfig.SkipPostScripts)
+            {
+                UpgradeSteps.Add(new KeyValuePair<string, UpgradeStep>("Post Scripts", () =>
+                {
+                    ExecuteScripts(DbConfig.PostScripts);
+                }));
+            }
+        }
 
         public override string SourceFileExtension
         {

@@ -19,7 +19,7 @@ namespace RaldaRo.DbUpgrade.SqlPackage
         /// <summary>
         /// Relative path, resolved against the process working directory.
         /// </summary>
-        const string sqlPackageExeFilename = @"SqlPackage.Cli\sqlpackage.exe";
+        static readonly string sqlPackageExeFilename = System.IO.Path.Combine("SqlPackage.Cli", "sqlpackage.exe");
 
         /// <summary>
         /// Defaults keep objects, indexes, permissions, triggers and extended properties that exist

@@ -1,4 +1,5 @@
 using System;
+using Rennora.Data;
 using Rennora.Utility.Collections;
 
 namespace Rennora.Utility

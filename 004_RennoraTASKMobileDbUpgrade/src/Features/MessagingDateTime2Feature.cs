@@ -4,7 +4,7 @@ using System;
 
 namespace Rennora.TASKMobile.DbUpgrade.Features
 {
-    public class MessagingDateTime2Feature
+    public class MessagingDateTime2Feature : IFeature
     {
         private readonly List<string> messagingTableList = new List<string>()
         {
