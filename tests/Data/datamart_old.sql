@@ -1,0 +1,6 @@
+-- The DataMart database in its old form, with a custom index of its own, for tests and the README.
+CREATE TABLE DM_TASK (TSK_ID int NOT NULL, TSK_STATUS nvarchar(20) NULL, TSK_DUE datetime NULL);
+CREATE INDEX IX_DM_TASK_STATUS ON DM_TASK (TSK_STATUS);
+INSERT INTO DM_TASK (TSK_ID, TSK_STATUS, TSK_DUE) VALUES (1, 'Open', '2024-01-02 09:00:00');
+INSERT INTO DM_TASK (TSK_ID, TSK_STATUS, TSK_DUE) VALUES (2, 'Closed', '2024-01-03 17:30:00');
+GO
