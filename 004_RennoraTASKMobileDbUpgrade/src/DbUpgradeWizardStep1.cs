@@ -497,8 +497,8 @@ namespace Rennora.TASKMobile.DbUpgrade
             }
         }
 
-        private const int PreserveCustomIndexesColumnNo = 7;
-        private const int DatabaseNameCellNo = 3;
+        private int PreserveCustomIndexesColumnNo { get { return PreserveCustomIndexes.Index; } }
+        private int DatabaseNameCellNo { get { return DatabaseColumn.Index; } }
 
         private DataGridView databaseUpdatesGrid;
         private DataGridViewCheckBoxColumn SelectedColumn;

@@ -54,6 +54,8 @@ namespace RaldaRo.DbUpgrade.SqlPackage
             var stdOutput = new StringBuilder();
             process.OutputDataReceived += (sender, args) =>
             {
+                // The end of the output arrives as a null line.
+                if (args.Data == null) return;
                 stdOutput.AppendLine(args.Data);
                 if (updateStatusCallback != null)
                 {

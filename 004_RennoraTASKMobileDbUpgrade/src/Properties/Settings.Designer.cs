@@ -16,7 +16,7 @@ namespace Rennora.TASKMobile.DbUpgrade.Properties
         }
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("<UpgradeConfiguration><Databases /></UpgradeConfiguration>")]
+        [global::System.Configuration.DefaultSettingValueAttribute("<UpgradeConfiguration><Databases><Database><DatabaseName>Raldaro</DatabaseName><KeyTable>SY_OUTBOUND_QUEUE</KeyTable><Directory>Raldaro</Directory><SourceFile>Raldaro.dacpac</SourceFile><WriteVersion>true</WriteVersion><SupportsCustomIndexes>false</SupportsCustomIndexes></Database><Database><DatabaseName>DataMart</DatabaseName><KeyTable>DM_TASK</KeyTable><Directory>DataMart</Directory><SourceFile>DataMart.dacpac</SourceFile><WriteVersion>false</WriteVersion><SupportsCustomIndexes>true</SupportsCustomIndexes></Database></Databases></UpgradeConfiguration>")]
         public UpgradeConfiguration UpgradeConfig
         {
             get { return ((UpgradeConfiguration)(this["UpgradeConfig"])); }
