@@ -137,6 +137,7 @@ namespace Rennora.TASKMobile.DbUpgrade {
 			this.keyTable = keyTable;
 			this.supportsCustomIndexes = supportsCustomIndexes;
 			this.databasesLookedUp = false;
+			this.showResources = true;
 			// A null connection clears the fields, but Save later writes into this connection, so
 			// callers must pass one for Save to succeed.
 			if (connection != null)

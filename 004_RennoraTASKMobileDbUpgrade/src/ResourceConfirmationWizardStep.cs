@@ -105,7 +105,9 @@ namespace Rennora.TASKMobile.DbUpgrade
             // Columns come from the IFeature attributes: Browsable(false) members are hidden and
             // DisplayName gives the headers. Binding reads DiskSpaceRequired, which queries the
             // database.
-            featureUpdatesGrid.DataSource = features;
+            // An array binds by its element type, IFeature, whose attributes name the columns;
+            // Mono would take the columns from the first item's class.
+            featureUpdatesGrid.DataSource = features.ToArray();
             featureUpdatesGrid.AutoResizeColumns();
             
             this.Refresh();

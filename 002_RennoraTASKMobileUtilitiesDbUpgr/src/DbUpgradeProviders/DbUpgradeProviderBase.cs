@@ -128,8 +128,9 @@ namespace Rennora.TASKMobile.Utilities.DbUpgradeTools.DbUpgradeProviders
                 ["Application Name"] = @"RaldaRoDbUpgrader"
             };
             // The configured Version takes priority over the entry assembly version.
-            // GetEntryAssembly can be null when called from unmanaged code.
-            var version = Assembly.GetEntryAssembly().GetName().Version.ToString();
+            // GetEntryAssembly is null when called from unmanaged code; the configured Version
+            // then still applies.
+            var version = Assembly.GetEntryAssembly()?.GetName().Version.ToString();
 
             if (!string.IsNullOrWhiteSpace(this.DbConfig.Version))
             {
