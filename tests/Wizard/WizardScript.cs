@@ -34,7 +34,7 @@ namespace Tests.Wizard
             Exception error = null;
             var done = new ManualResetEventSlim();
             jobs.Add(() => { try { RunOnUiThread(steps); } catch (Exception ex) { error = ex; } finally { done.Set(); } });
-            done.Wait();
+            if (!done.Wait(TimeSpan.FromMinutes(3))) throw new TimeoutException("the wizard's thread is stuck");
             if (error != null) throw error;
         }
 
