@@ -15,19 +15,27 @@ namespace Tests.Rennora
         [Fact]
         public void L1_Cache_SetGetRemove_ExpirationAndDependency()
         {
-            ICache cache = CacheManager.Cache;
-            cache["L1.parent"] = "p";
-            cache.Set("L1.child", "c", new[] { "L1.parent" });
-            cache.Set("L1.sliding", 5, TimeSpan.FromMinutes(5));
-            cache.Set("L1.expired", 6, DateTime.Now.AddSeconds(-1));
-            Assert.Same(cache, CacheManager.Cache);
-            Assert.Equal("c", cache.Get("L1.child"));
-            Assert.Equal(5, cache["L1.sliding"]);
-            Assert.Null(cache.Get("L1.expired"));
-            Assert.Equal("p", cache.Remove("L1.parent"));
-            Assert.Null(cache.Get("L1.child"));
-            Assert.Equal("Core-Auth", new DefaultKeyProvider(Constants.AuthenticationCachePrefix).GetKey());
-            Assert.Throws<ArgumentNullException>(() => new DefaultKeyProvider(""));
+            // Under Mono, HttpRuntime hands the process's configuration to ASP.NET's, whose appSettings
+            // are not the test assembly's; the wizard tests read those, so the client one is put back.
+            FieldInfo configSystem = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            object clientConfiguration = configSystem.GetValue(null);
+            try
+            {
+                ICache cache = CacheManager.Cache;
+                cache["L1.parent"] = "p";
+                cache.Set("L1.child", "c", new[] { "L1.parent" });
+                cache.Set("L1.sliding", 5, TimeSpan.FromMinutes(5));
+                cache.Set("L1.expired", 6, DateTime.Now.AddSeconds(-1));
+                Assert.Same(cache, CacheManager.Cache);
+                Assert.Equal("c", cache.Get("L1.child"));
+                Assert.Equal(5, cache["L1.sliding"]);
+                Assert.Null(cache.Get("L1.expired"));
+                Assert.Equal("p", cache.Remove("L1.parent"));
+                Assert.Null(cache.Get("L1.child"));
+                Assert.Equal("Core-Auth", new DefaultKeyProvider(Constants.AuthenticationCachePrefix).GetKey());
+                Assert.Throws<ArgumentNullException>(() => new DefaultKeyProvider(""));
+            }
+            finally { configSystem.SetValue(null, clientConfiguration); }
         }
 
         [Fact]

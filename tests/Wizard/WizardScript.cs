@@ -23,6 +23,8 @@ namespace Tests.Wizard
             var thread = new Thread(() =>
             {
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                // An exception that escapes the program's handlers fails the run (Mono would end the message loop).
+                Application.ThreadException += (s, e) => failure = failure ?? e.Exception;
                 foreach (Action job in jobs.GetConsumingEnumerable()) job();
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
@@ -34,11 +36,13 @@ namespace Tests.Wizard
             Exception error = null;
             var done = new ManualResetEventSlim();
             jobs.Add(() => { try { RunOnUiThread(steps); } catch (Exception ex) { error = ex; } finally { done.Set(); } });
-            if (!done.Wait(TimeSpan.FromMinutes(3))) throw new TimeoutException("the wizard's thread is stuck");
+            if (!done.Wait(TimeSpan.FromMinutes(3))) throw new TimeoutException("the wizard's thread is stuck at step " + next, failure);
             if (error != null) throw error;
         }
 
         static DbUpgradeWizardForm wizard;
+        static int next;
+        static Exception failure;
 
         /// <summary>The wizard of this run. Mono leaves it out of OpenForms once its control box changes.</summary>
         public static DbUpgradeWizardForm UpgradeWizard => wizard = wizard ?? Open<DbUpgradeWizardForm>();
@@ -47,14 +51,15 @@ namespace Tests.Wizard
         {
             earlier = Application.OpenForms.Cast<Form>().ToList();
             wizard = null;
-            int next = 0;
-            Exception failure = null;
+            next = 0;
+            failure = null;
             DateTime deadline = DateTime.Now.AddSeconds(90);
             var timer = new System.Windows.Forms.Timer { Interval = 150 };
             timer.Tick += (s, e) =>
             {
                 try
                 {
+                    if (failure != null) throw failure;
                     if (next < steps.Length && steps[next]()) next++;
                     else if (DateTime.Now > deadline) throw new TimeoutException("step " + next + " never came");
                 }
