@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -16,14 +17,25 @@ namespace Tests
         public string Password { get; } = "Stand1n!";
         public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));
 
-        public SqlServerStandInFixture() : this(null) { }
+        /// <summary>The repository's folder, above the tests' output.</summary>
+        static readonly string Root = FindRoot();
 
-        protected SqlServerStandInFixture(string edition, params string[] creates)
+        static string FindRoot()
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(root, "stubs", "SqlServer")))
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            string exe = Directory.GetFiles(Path.Combine(root, "stubs", "SqlServer", "bin"), "SqlServerStandIn.exe", SearchOption.AllDirectories)
+            return root;
+        }
+
+        /// <summary>A create that makes the database from a seed script of tests/Data.</summary>
+        protected static string Seed(string database, string file) => database + "=" + Path.Combine(Root, "tests", "Data", file);
+
+        public SqlServerStandInFixture() : this(null) { }
+
+        protected SqlServerStandInFixture(string edition, params string[] creates)
+        {
+            string exe = Directory.GetFiles(Path.Combine(Root, "stubs", "SqlServer", "bin"), "SqlServerStandIn.exe", SearchOption.AllDirectories)
                 .OrderByDescending(File.GetLastWriteTimeUtc).First();
             Directory.CreateDirectory(DataFolder);
             string args = $"\"{exe}\" --port 0 --data \"{DataFolder}\" --user {User} --password \"{Password}\""
@@ -36,6 +48,20 @@ namespace Tests
                 throw new InvalidOperationException("the SQL Server stand-in did not start: " + (line.IsCompleted ? line.Result : "no answer"));
             }
             Server = line.Result.Substring("listening on ".Length).Replace(':', ',');
+        }
+
+        public string ConnectionString(string database) => $"Data Source={Server};Initial Catalog={database};User ID={User};Password={Password}";
+
+        /// <summary>Runs a query on the database and returns its first value; value, when given, is its @value.</summary>
+        public object Scalar(string database, string sql, string value = null)
+        {
+            using (var connection = new SqlConnection(ConnectionString(database)))
+            using (var command = new SqlCommand(sql, connection))
+            {
+                if (value != null) command.Parameters.AddWithValue("@value", value);
+                connection.Open();
+                return command.ExecuteScalar();
+            }
         }
 
         public void Dispose()

@@ -13,25 +13,7 @@ namespace Tests.DbUpgradeTools
     {
         public SeededStandIn() : base(null, Seed("Raldaro", "raldaro_old.sql"), Seed("DataMart", "datamart_old.sql"), Seed("Published", "published.sql")) { }
 
-        static string Seed(string database, string file)
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "tests", "Data", file))) dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            return database + "=" + Path.Combine(dir, "tests", "Data", file);
-        }
-
-        public string ConnectionString(string database) => $"Data Source={Server};Initial Catalog={database};User ID={User};Password={Password}";
-
         public DatabaseUtil Util(string database, string password = null) => new DatabaseUtil(Server, database, User, password ?? Password);
-
-        public object Scalar(string database, string sql)
-        {
-            using (var connection = new SqlConnection(ConnectionString(database)))
-            {
-                connection.Open();
-                return new SqlCommand(sql, connection).ExecuteScalar();
-            }
-        }
     }
 
     [CollectionDefinition("SeededStandIn")]

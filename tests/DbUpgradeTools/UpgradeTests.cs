@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -16,14 +15,7 @@ namespace Tests.DbUpgradeTools
     {
         public RaldaroStandIn() : this(null) { }
 
-        protected RaldaroStandIn(string edition) : base(edition, "Raldaro=" + Seed()) { }
-
-        static string Seed()
-        {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Data", "raldaro_old.sql"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            return Path.Combine(root, "Data", "raldaro_old.sql");
-        }
+        protected RaldaroStandIn(string edition) : base(edition, Seed("Raldaro", "raldaro_old.sql")) { }
 
         /// <summary>A folder holding a copy of Raldaro.dacpac and the given files (relative path, text pairs).</summary>
         public static string Package(string parent, params string[] files)
@@ -49,18 +41,7 @@ namespace Tests.DbUpgradeTools
             return config;
         }
 
-        public object Scalar(string sql, string value = null)
-        {
-            using (var connection = new SqlConnection($"Data Source={Server};Initial Catalog=Raldaro;User ID={User};Password={Password}"))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                if (value != null) command.Parameters.AddWithValue("@value", value);
-                connection.Open();
-                return command.ExecuteScalar();
-            }
-        }
-
-        public string ColumnType(string column) => (string)Scalar("SELECT DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE COLUMN_NAME = @value", column);
+        public string ColumnType(string column) => (string)Scalar("Raldaro", "SELECT DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE COLUMN_NAME = @value", column);
     }
 
     [Collection("Wizard")]
@@ -123,8 +104,8 @@ namespace Tests.DbUpgradeTools
                 Assert.Contains("Successfully published database.", status);
                 Assert.Contains("Running pre.sql", log);
                 Assert.Contains("Altering Column [dbo].[SY_OUTBOUND_QUEUE].[OBQ_ID]", log);
-                Assert.Equal("post", db.Scalar("SELECT STEP FROM UPGRADE_MARK"));
-                Assert.Equal("Raldaro Database", db.Scalar("SELECT CVE_DESCRIPTION FROM TM_COMPONENT_VERSION WHERE CVE_VERSION_NUMBER = '6.1.0.0' AND CVE_IDENTIFIER = 'Raldaro'"));
+                Assert.Equal("post", db.Scalar("Raldaro", "SELECT STEP FROM UPGRADE_MARK"));
+                Assert.Equal("Raldaro Database", db.Scalar("Raldaro", "SELECT CVE_DESCRIPTION FROM TM_COMPONENT_VERSION WHERE CVE_VERSION_NUMBER = '6.1.0.0' AND CVE_IDENTIFIER = 'Raldaro'"));
                 Assert.Equal("bigint", db.ColumnType("OBQ_ID"));
                 Assert.Equal("datetime2", db.ColumnType("MSG_TIME"));
             }
@@ -144,7 +125,7 @@ namespace Tests.DbUpgradeTools
                 Assert.Contains("Error: System.Data.SqlClient.SqlException", log);
                 Assert.Contains("NO_SUCH_TABLE", log);
                 Assert.Equal("int", db.ColumnType("OBQ_ID"));
-                Assert.Equal(1, Convert.ToInt32(db.Scalar("SELECT COUNT(*) FROM TM_COMPONENT_VERSION")));
+                Assert.Equal(1, Convert.ToInt32(db.Scalar("Raldaro", "SELECT COUNT(*) FROM TM_COMPONENT_VERSION")));
             }
         }
     }

@@ -39,7 +39,7 @@ namespace Tests.SqlPackage
                 Assert.Equal(new[] { 50, 100 }, status.Select(s => s.Item2));
                 Assert.StartsWith("Running a.sql", status[0].Item1);
                 Assert.StartsWith("Running b.sql", status[1].Item1);
-                Assert.Equal(7, db.Scalar("SELECT X FROM P1_T"));
+                Assert.Equal(7, db.Scalar("Raldaro", "SELECT X FROM P1_T"));
             }
         }
 
@@ -51,8 +51,8 @@ namespace Tests.SqlPackage
                 var status = RunScripts(db, "good.sql", "CREATE TABLE P1_T (X int NULL);", "bad.sql", "CREATE TABLE P1_U (X int NULL);\r\nSELEC X FROM P1_T;");
                 Assert.StartsWith("Running good.sql", status[0].Item1);
                 Assert.Contains("SQL Azure Warning!\nThe following scripts are not SQL Azure compliant and have been skipped:\nbad.sql", string.Join("\n", status.Skip(1).Select(s => s.Item1)));
-                Assert.Equal(0, db.Scalar("SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'P1_U'"));
-                Assert.Equal(1, db.Scalar("SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'P1_T'"));
+                Assert.Equal(0, db.Scalar("Raldaro", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'P1_U'"));
+                Assert.Equal(1, db.Scalar("Raldaro", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'P1_T'"));
             }
         }
 
@@ -69,7 +69,7 @@ namespace Tests.SqlPackage
             using (var db = new RaldaroStandIn())
             {
                 var config = db.Config();
-                db.Scalar("CREATE TABLE EXTRA (X int NULL)");
+                db.Scalar("Raldaro", "CREATE TABLE EXTRA (X int NULL)");
                 Assert.Contains(("Successfully published database.", 50), Publish(config));
                 Assert.Equal("bigint", db.ColumnType("OBQ_ID"));
                 Assert.Equal("int", db.ColumnType("X"));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -13,13 +12,6 @@ namespace Tests.Wizard
     public class OldDatabases : SqlServerStandInFixture
     {
         public OldDatabases() : base(null, Seed("Raldaro", "raldaro_old.sql"), Seed("DataMart", "datamart_old.sql")) { }
-
-        static string Seed(string name, string file)
-        {
-            string folder = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "tests", "Data", file))) folder = Path.GetDirectoryName(folder.TrimEnd('/'));
-            return name + "=" + Path.Combine(folder, "tests", "Data", file);
-        }
     }
 
     /// <summary>What a user does on step 1 and in the connection dialog.</summary>

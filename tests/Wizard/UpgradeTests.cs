@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -49,16 +48,6 @@ namespace Tests.Wizard
 
         public UpgradeRunTests(OldDatabases server) => this.server = server;
 
-        object Query(string database, string sql)
-        {
-            using (var connection = new SqlConnection($"Data Source={server.Server};Initial Catalog={database};User ID={server.User};Password={server.Password}"))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                connection.Open();
-                return command.ExecuteScalar();
-            }
-        }
-
         Func<bool> Finish(Action<Form> check) => When(() => Page(UpgradeWizard) is DbUpgradeWizardStep3, () =>
         {
             check(Page(UpgradeWizard));
@@ -87,11 +76,11 @@ namespace Tests.Wizard
                 })
             }).ToArray());
 
-            Assert.Equal("bigint", Query("Raldaro", "SELECT DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'SY_OUTBOUND_QUEUE' AND COLUMN_NAME = 'OBQ_ID'"));
-            Assert.Equal("datetime2", Query("Raldaro", "SELECT DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'TM_MESSAGE_QUEUE' AND COLUMN_NAME = 'MSG_TIME'"));
-            Assert.Equal(2, Query("Raldaro", "SELECT COUNT(*) FROM TM_COMPONENT_VERSION WHERE CVE_TYPE = 'Database'"));
+            Assert.Equal("bigint", server.Scalar("Raldaro", "SELECT DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'SY_OUTBOUND_QUEUE' AND COLUMN_NAME = 'OBQ_ID'"));
+            Assert.Equal("datetime2", server.Scalar("Raldaro", "SELECT DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'TM_MESSAGE_QUEUE' AND COLUMN_NAME = 'MSG_TIME'"));
+            Assert.Equal(2, server.Scalar("Raldaro", "SELECT COUNT(*) FROM TM_COMPONENT_VERSION WHERE CVE_TYPE = 'Database'"));
             // The test host has no entry assembly, so the new row lacks the number that the program writes.
-            Query("Raldaro", "UPDATE TM_COMPONENT_VERSION SET CVE_VERSION_NUMBER = '5.1.40000.999' WHERE CVE_VERSION_NUMBER IS NULL");
+            server.Scalar("Raldaro", "UPDATE TM_COMPONENT_VERSION SET CVE_VERSION_NUMBER = '5.1.40000.999' WHERE CVE_VERSION_NUMBER IS NULL");
             Assert.Single(new DatabaseUtil(server.Server, "DataMart", server.User, server.Password).GetCustomIndexesScripts());
             Assert.Contains(Directory.GetFiles(logs, "*.log").Where(f => File.GetLastWriteTime(f) >= started),
                 f => File.ReadAllText(f).Contains("Complete DataMart database upgrade."));
