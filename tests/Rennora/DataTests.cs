@@ -57,6 +57,12 @@ namespace Tests.Rennora
             [MapProperty("NAME")] public string Name;
         }
 
+        public class Flags
+        {
+            [MapProperty("OPEN")] public bool Open { get; set; }
+            [MapProperty("SHUT")] public bool Shut;
+        }
+
         public class Strict { [MapProperty("MISSING")] public string Value; }
 
         public class Lookup
@@ -118,6 +124,24 @@ namespace Tests.Rennora
             Assert.Equal("@Code", parameter.ParameterName);
             Assert.Equal("A1", parameter.Value);
             Assert.Equal(10, parameter.Size);
+        }
+
+        [Fact]
+        public void L5_Mapper_BoolValuesAreTakenAsTheyAre()
+        {
+            object open, shut;
+            Assert.True(Mapper.MapValueFromObjectProperty(new Flags { Open = true, Shut = true }, "OPEN", out open));
+            Assert.True(Mapper.MapValueFromObjectProperty(new Flags { Open = true, Shut = true }, "SHUT", out shut));
+            Assert.Equal(new object[] { true, true }, new[] { open, shut });
+
+            var table = new DataTable();
+            table.Columns.Add("OPEN", typeof(bool));
+            table.Columns.Add("SHUT", typeof(string));
+            table.Rows.Add(true, "Y");
+            var flags = new Flags();
+            Assert.True(Mapper.MapDataReaderToObject(Reader.Wrap(table), flags));
+            Assert.True(flags.Open);
+            Assert.True(flags.Shut);
         }
     }
 }

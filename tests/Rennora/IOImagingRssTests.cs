@@ -52,16 +52,21 @@ namespace Tests.Rennora
 
             Image[] pages = ImageUtils.SplitMultipageImage(ImageUtils.ConvertBase64StringToImage(TwoPageTiff));
             Assert.Equal(new[] { new Size(2, 1), new Size(3, 1) }, Array.ConvertAll(pages, p => p.Size));
+        }
 
+        [Fact]
+        public void L7_Strokes_ImageHoldsEveryPoint()
+        {
             var line = new Line();
             line.Points.Add(new LinePoint { X = 10, Y = 10 });
-            line.Points.Add(new LinePoint { X = 20, Y = 30 });
-            var lines = new LineCollection { line };
-            var strokes = (Bitmap)ImageUtils.ConvertLinesToImage(lines, 1f);
-            Assert.Equal(new Size(10, 20), strokes.Size);
+            line.Points.Add(new LinePoint { X = 30, Y = 10 });
+            line.Points.Add(new LinePoint { X = 30, Y = 26 });
+            var strokes = (Bitmap)ImageUtils.ConvertLinesToImage(new LineCollection { line }, 1f);
+            Assert.Equal(new Size(21, 17), strokes.Size);
             Assert.Equal(0, line.Points[0].X);
             Assert.Equal(Color.Black.ToArgb(), strokes.GetPixel(0, 0).ToArgb());
-            Assert.Equal(Color.White.ToArgb(), strokes.GetPixel(9, 0).ToArgb());
+            Assert.Equal(Color.Black.ToArgb(), strokes.GetPixel(20, 8).ToArgb());
+            Assert.Equal(Color.White.ToArgb(), strokes.GetPixel(10, 8).ToArgb());
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using Rennora.Data;
@@ -38,15 +39,21 @@ namespace Tests.Rennora
             Assert.Null(parameters.FindItemByName("Other"));
             Assert.Throws<ArgumentException>(() => parameters.Add(Parameter.IntParameter("Count", "n", 4)));
             Assert.Equal(2, parameters.Count);
+        }
 
+        [Fact]
+        public void L11_Settings_Rollback_ReturnsToTheCommittedState()
+        {
             var settings = new SettingsCollection();
-            settings["Theme"] = "dark";
+            settings["theme"] = "dark";
             settings.Commit();
             Assert.False(settings.IsDirty);
-            settings["Theme"] = "light";
+            settings["theme"] = "light";
             Assert.Single(settings.GetDirtySettingsInCollection());
             settings.Rollback();
-            Assert.Equal("dark", ((Setting)settings["Theme"]).Value);
+            Assert.Equal("dark", ((Setting)settings["theme"]).Value);
+            Assert.False(settings.IsDirty);
+            Assert.Empty(settings.GetDirtySettingsInCollection());
         }
 
         class OneTable : SqlGenerator
@@ -64,9 +71,15 @@ namespace Tests.Rennora
         public class Counter { public int Calls; }
 
         [Fact]
+        public void L12_Round_HalfUp_AlsoWhenTheDigitIsZero()
+        {
+            Assert.Equal(new[] { 8, 4, 1.1, 4.1, 2.35, 7, -2.34 }, new[] { NumericUtils.Round(7.6, 0), NumericUtils.Round(3.5, 0), NumericUtils.Round(1.05, 1),
+                NumericUtils.Round(4.07, 1), NumericUtils.Round(2.345, 2), NumericUtils.Round(7.2, 0), NumericUtils.Round(-2.345, 2) }.Select(r => Math.Round(r, 9)));
+        }
+
+        [Fact]
         public void L12_Helpers()
         {
-            Assert.Equal(2.35, NumericUtils.Round(2.345, 2), 9);
             Assert.Equal(0.7, NumericUtils.Fraction(-2.3), 9);
             Assert.Equal(5, NumericUtils.SafeInt("abc", 5));
             Assert.Equal("", StringUtils.SafeString(DBNull.Value));

@@ -1,3 +1,5 @@
+using Rennora.Web.Security;
+
 namespace Tests.Web
 {
     using System;
@@ -37,6 +39,16 @@ namespace Tests.Web
                 nginx.Kill();
                 mono.Kill();
             }
+        }
+
+        [Fact]
+        public void L15_AuthenticationSettings_RemoveTakesTheElementsKey()
+        {
+            var settings = new AuthenticationSettingsConfigurationElementCollection();
+            settings.Add(new AuthenticationSettingConfigurationElement { key = "loginUrl" });
+            settings.Add(new AuthenticationSettingConfigurationElement { key = "timeout" });
+            settings.Remove(new AuthenticationSettingConfigurationElement { key = "timeout" });
+            Assert.Equal(1, settings.Count);
         }
 
         static int FreePort()

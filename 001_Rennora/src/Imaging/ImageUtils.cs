@@ -183,8 +183,8 @@ namespace Rennora.Imaging {
 				}
 			}
 			// calc new size
-			int newXsize = bigPoint.X - smallestPoint.X;
-			int newYsize = bigPoint.Y - smallestPoint.Y;
+			int newXsize = bigPoint.X - smallestPoint.X + 1;
+			int newYsize = bigPoint.Y - smallestPoint.Y + 1;
 			// return the size if its okay, else return a default of 1 x 1
 			return new Size((newXsize == 0 ? 1 : newXsize), (newYsize == 0 ? 1 : newYsize));
 		}

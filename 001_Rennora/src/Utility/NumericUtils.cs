@@ -23,7 +23,7 @@ namespace Rennora.Utility
             // binary error still rounds up.
             if(Math.Abs(NumericUtils.Fraction(numberBeforeRound)) >= .499)
             {
-                if(numberAfterRound > 0)
+                if(numberAfterRound >= 0)
                 {
                     numberAfterRound += 1;
                 }

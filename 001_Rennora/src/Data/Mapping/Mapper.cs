@@ -318,7 +318,7 @@ namespace Rennora.Data.Mapping
 				}
 				else
 				{
-					returnVal = (val.ToString().ToUpper() == "Y");
+					returnVal = val is bool ? (bool)val : (val.ToString().ToUpper() == "Y");
 				}
 			}
 			return returnVal;

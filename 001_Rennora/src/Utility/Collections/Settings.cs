@@ -83,6 +83,7 @@ namespace Rennora.Utility.Collections
 		public void Reset()
 		{
 			this.value = oldValue;
+			isDirty = false;
 		}
 
 		/// <summary>

@@ -93,7 +93,7 @@ namespace Rennora.Web.Security
         ///   <para>The AuthenticationSettingConfigurationElement to remove.</para>
         /// </param>
         new public void Remove(AuthenticationSettingConfigurationElement configurationElement1) {
-            BaseRemove(configurationElement1);
+            BaseRemove(GetElementKey(configurationElement1));
         }
     }
 }
