@@ -274,6 +274,10 @@ namespace Rennora.TASKMobile.DbUpgrade
             {
                 components.Dispose();
             }
+            if (disposing && (configForm != null))
+            {
+                configForm.Dispose();
+            }
             base.Dispose(disposing);
         }
 

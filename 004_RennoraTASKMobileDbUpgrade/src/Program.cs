@@ -27,8 +27,10 @@ namespace Rennora.TASKMobile.DbUpgrade
             dbUpgradeWizard.AddPage(new DbUpgradeWizardStep2());
             dbUpgradeWizard.AddPage(new DbUpgradeWizardStep3());
 
-            // Modal dialog; the application ends when the wizard closes.
+            // Modal dialog; the application ends when the wizard closes. Disposing it disposes its
+            // pages, and the first page disposes the connection dialog it created.
             dbUpgradeWizard.ShowDialog();
+            dbUpgradeWizard.Dispose();
         }
     }
 }
