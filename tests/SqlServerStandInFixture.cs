@@ -18,7 +18,7 @@ namespace Tests
         public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));
 
         /// <summary>The repository's folder, above the tests' output.</summary>
-        static readonly string Root = FindRoot();
+        internal static readonly string Root = FindRoot();
 
         static string FindRoot()
         {

@@ -19,9 +19,7 @@ namespace Tests.Web
         [Fact]
         public void L15_JsonModule_compresses_json_answers_in_the_example_site()
         {
-            string site = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(site, "examples", "Web", "web.config"))) site = Path.GetDirectoryName(site.TrimEnd('/'));
-            site = Path.Combine(site, "examples", "Web");
+            string site = Path.Combine(SqlServerStandInFixture.Root, "examples", "Web");
             int http = FreePort(), fastCgi = FreePort();
             File.WriteAllText(Path.Combine(site, "obj", "nginx-test.conf"), File.ReadAllText(Path.Combine(site, "nginx.conf"))
                 .Replace("8080", http.ToString()).Replace("9000", fastCgi.ToString()));
