@@ -77,6 +77,8 @@ namespace Rennora.TASKMobile.Utilities.DbUpgradeTools
             foreach (DataRow instance in dt.Rows)
             {
                 var serverName = instance[0].ToString();
+                // A named instance is reached as SERVER\INSTANCE.
+                if (!string.IsNullOrEmpty(instance[1].ToString())) serverName += "\\" + instance[1];
                 if (!string.IsNullOrEmpty(serverName) && !servers.Contains(serverName)) servers.Add(serverName);
             }
 
@@ -105,15 +107,15 @@ namespace Rennora.TASKMobile.Utilities.DbUpgradeTools
                 query = reader.ReadToEnd();
             }
 
-            var connection = DatabaseDb.GetConnection(serverName, databaseName, userName, password);
+            using var connection = DatabaseDb.GetConnection(serverName, databaseName, userName, password);
 
-            var command = new SqlCommand();
+            using var command = new SqlCommand();
             command.CommandText = query;
             command.CommandType = CommandType.Text;
             command.Connection = connection;
 
             connection.Open();
-            var reader1 = command.ExecuteReader();
+            using var reader1 = command.ExecuteReader();
 
             // Column 0 holds the index name and column 1 holds its script. Both must be non-null
             // strings, or GetString throws.
@@ -136,15 +138,15 @@ namespace Rennora.TASKMobile.Utilities.DbUpgradeTools
         {
             string version = string.Empty;
 
-            var connection = DatabaseDb.GetConnection(serverName, databaseName, userName, password);
+            using var connection = DatabaseDb.GetConnection(serverName, databaseName, userName, password);
 
-            var command = new SqlCommand();
+            using var command = new SqlCommand();
             command.CommandText = "SELECT CVE_VERSION_NUMBER FROM TM_COMPONENT_VERSION WHERE CVE_TYPE = 'Database'";
             command.CommandType = CommandType.Text;
             command.Connection = connection;
 
             connection.Open();
-            var reader = command.ExecuteReader();
+            using var reader = command.ExecuteReader();
 
             if (reader.HasRows)
             {

@@ -74,9 +74,8 @@ namespace Rennora.TASKMobile.Utilities.DbUpgradeTools
 
             if (configurationValue != null && CanConvertTo(context, destinationType))
             {
-                // This returns the object's ToString(), not serialized XML, so a ConvertFrom on
-                // the result does not restore the object.
-                return configurationValue.ToString();
+                // The XML that ConvertFrom reads back.
+                return XmlSerialization.Serialize(configurationValue);
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }

@@ -12,7 +12,8 @@ INSERT INTO TM_ATTACHMENT (ATT_ID, ATT_DATA) VALUES (2, @data);
 EXEC sp_addmergepublication @publication = N'Published', @alt_snapshot_folder = N'\\files\snapshots';
 EXEC sp_addmergearticle @publication = N'Published', @article = N'TM_TASK', @source_object = N'TM_TASK', @schema_option = 0x0000000008035FD1,
     @subset_filterclause = N'TSK_CODE = ''Open''', @identityrangemanagementoption = N'manual', @processing_order = 1;
-EXEC sp_addmergearticle @publication = N'Published', @article = N'TM_TASK_NOTE', @source_object = N'TM_TASK_NOTE', @subscriber_upload_options = 2;
+EXEC sp_addmergearticle @publication = N'Published', @article = N'TM_TASK_NOTE', @source_object = N'TM_TASK_NOTE', @subscriber_upload_options = 2,
+    @identityrangemanagementoption = N'auto';
 EXEC sp_addmergefilter @publication = N'Published', @article = N'TM_TASK_NOTE', @filtername = N'TM_TASK_NOTE_TM_TASK', @join_articlename = N'TM_TASK',
     @join_filterclause = N'TM_TASK.TSK_ID = TM_TASK_NOTE.TSK_ID', @join_unique_key = 1, @filter_type = 1;
 GO

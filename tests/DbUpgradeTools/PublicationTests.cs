@@ -22,6 +22,7 @@ namespace Tests.DbUpgradeTools
             Assert.Contains("@identityrangemanagementoption = N'manual',", lines[0]);
             Assert.Contains("@subset_filterclause = N'TSK_CODE = ''Open''',", lines[0]);
             Assert.Contains("@subscriber_upload_options = 2,", lines[1]);
+            Assert.Contains("@identityrangemanagementoption = N'auto',", lines[1]);
             Assert.StartsWith("exec sp_addmergefilter", lines[2]);
             Assert.Contains("@article = N'TM_TASK_NOTE',  @filtername = N'TM_TASK_NOTE_TM_TASK',  @join_articlename = N'TM_TASK'", lines[2]);
             Assert.Equal(script, publication.UpdateArticles(script));

@@ -55,6 +55,9 @@ namespace Tests.DbUpgradeTools
                 + "<SourceFile>Raldaro.bak</SourceFile><Directory>Raldaro</Directory><WriteVersion>true</WriteVersion></Database>"
                 + "<Database><DatabaseName>DataMart</DatabaseName><SupportsCustomIndexes>true</SupportsCustomIndexes></Database></Databases></UpgradeConfiguration>");
             Assert.Equal(new[] { "Raldaro", "DataMart" }, upgrade.Databases.Select(d => d.DatabaseName));
+            var converter = TypeDescriptor.GetConverter(typeof(UpgradeConfiguration));
+            var stored = (UpgradeConfiguration)converter.ConvertFrom(converter.ConvertToString(upgrade));
+            Assert.Equal(new[] { "Raldaro", "DataMart" }, stored.Databases.Select(d => d.DatabaseName));
             var db = upgrade.Databases[0];
             Assert.True(db.WriteVersion && db.IsFromBackup && !db.SupportsCustomIndexes && upgrade.Databases[1].SupportsCustomIndexes);
             Assert.Equal("TM_COMPONENT_VERSION", db.KeyTable);

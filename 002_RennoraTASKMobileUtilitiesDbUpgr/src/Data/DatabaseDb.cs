@@ -286,10 +286,10 @@ namespace Rennora.TASKMobile.Utilities.DbUpgradeTools.Data
 
 		private static string GetIdRangeManagementOption(int value)
 		{
-			// Only 2 maps to manual. Every other value, including 0 from a null column, becomes
-			// none.
-			return value == 2 ?
-					"manual" : "none";
+			// sp_helpmergearticle reports 1 for automatic and 2 for manual identity range
+			// management. Every other value, including 0 from a null column, becomes none.
+			return value == 1 ? "auto" :
+					value == 2 ? "manual" : "none";
 		}
 
 		// Convert an unsigned byte to a signed word
