@@ -393,9 +393,13 @@ namespace Rennora.TASKMobile.DbUpgrade {
 		private void SaveButton_Click(object sender, EventArgs e)
 		{
 			StartBusy();
-			// On a connection failure this list is empty after a message, so the key table check
-			// falls through to asking the user.
+			// On a connection failure there is no list, after a message, and nothing is saved.
 			List<string> tables = GetDatabaseTables();
+			if (tables == null)
+			{
+				EndBusy();
+				return;
+			}
 
 
 			// Short-circuits: the version is only checked once the key table is accepted, so the
@@ -515,8 +519,7 @@ namespace Rennora.TASKMobile.DbUpgrade {
 		/// <returns>List of database table names</returns>
 		private List<string> GetDatabaseTables()
 		{
-			// Returned empty rather than null on failure so callers can call Contains without a
-			// null check.
+			// Null when the server cannot be reached with these credentials.
 			List<string> tables = new List<string>();
 			try
 			{
@@ -534,6 +537,7 @@ namespace Rennora.TASKMobile.DbUpgrade {
 					Text,
 					MessageBoxButtons.OK,
 					MessageBoxIcon.Exclamation);
+				return null;
 			}
 
 			return tables;

@@ -40,9 +40,14 @@ namespace Rennora.TASKMobile.DbUpgrade
             this.DisableNextButton();
 
             Refresh();
-            // With nothing selected, returns before starting the worker.
+            // With nothing selected, returns before starting the worker, leaving Back and Cancel
+            // usable.
             if (UpgradeWork == null || UpgradeWork.Databases.FindAll(db => db.Selected == true).Count == 0)
+            {
+                this.EnableBackButton();
+                this.EnableCancelButtons();
                 return;
+            }
 
             List<DatabaseConfiguration> activeDbList = UpgradeWork.Databases.FindAll(db => db.Selected == true);
 
@@ -120,8 +125,11 @@ namespace Rennora.TASKMobile.DbUpgrade
 
         void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Set before Next() so that the following page and OnHide can read them.
-            DbUpgradeWizardForm.Succeeded = (bool)e.Result;
+            // Set before Next() so that the following page and OnHide can read them. An exception
+            // that escaped the worker fails the run and is kept in the log.
+            if (e.Error != null)
+                this.logger.AppendLine(string.Format("Error: {0}", e.Error));
+            DbUpgradeWizardForm.Succeeded = e.Error == null && (bool)e.Result;
             DbUpgradeWizardForm.WorkDone = this.logger.ToString();
             ((DbUpgradeWizardForm)Wizard).Next();
         }

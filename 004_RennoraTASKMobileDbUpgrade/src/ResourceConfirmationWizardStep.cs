@@ -83,15 +83,14 @@ namespace Rennora.TASKMobile.DbUpgrade
 
                 IEnumerable<IFeature> availableFeatures = allAvailableFeatures.Where(x => x.DatabaseType.ToLower() == dbConfiguration.DatabaseName.ToLower());
 
-                foreach (IFeature f in availableFeatures)
+                // Each database gets its own instances, so a feature that matches two databases
+                // reads each one's size through that database's connection.
+                foreach (IFeature f in availableFeatures.Select(x => (IFeature)Activator.CreateInstance(x.GetType())))
                 {
                     // Must come before IsInstalled, which queries through this connection.
                     f.SetConnection(dbConfiguration.Connection);
                     if (!f.IsInstalled)
                     {
-                        // The same instance is reused for every matching database. A later
-                        // SetConnection re-points an instance already in the list, so its size is
-                        // read against the last connection set.
                         currentFeatures.Add(f);
                     }
                 }

@@ -48,6 +48,33 @@ namespace Tests.Wizard
         }
 
         [Fact]
+        public void W3_Save_when_the_server_cannot_be_reached_says_so_and_keeps_the_dialog_open()
+        {
+            var gone = new OldDatabases();
+            Run(OpenDialog(0),
+                When(() => Dialog() != null, () =>
+                {
+                    Type("serversCombobox", gone.Server);
+                    Type("usernameTextbox", gone.User);
+                    Type("passwordTextBox", gone.Password);
+                }),
+                ListDatabases(),
+                When(() => Find<ComboBox>(Dialog(), "databasesComboBox").Items.Contains("Raldaro"), () =>
+                {
+                    Find<ComboBox>(Dialog(), "databasesComboBox").SelectedItem = "Raldaro";
+                    gone.Dispose();
+                    Click(Dialog(), "SaveButton");
+                }),
+                When(() => MessageText() == "Unable to connect to the database with the credentials provided.", () => AnswerMessage(DialogResult.OK)),
+                When(() => MessageText() != "Unable to connect to the database with the credentials provided.", () =>
+                {
+                    Assert.Null(MessageText());
+                    Click(Dialog(), "CancelButton");
+                }),
+                When(() => Dialog() == null, () => Click(UpgradeWizard, "cancelBtn")));
+        }
+
+        [Fact]
         public void W5_Custom_indexes_are_read_on_Save_and_only_DataMart_may_preserve_them()
         {
             Run(Connect(server, 0, "Raldaro").Concat(Connect(server, 1, "DataMart")).Concat(new[]

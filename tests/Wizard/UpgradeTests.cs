@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Rennora.TASKMobile.DbUpgrade;
 using Rennora.TASKMobile.Utilities.DbUpgradeTools;
@@ -130,6 +131,28 @@ namespace Tests.Wizard
                 Directory.Delete(scripts, true);
             }
             Assert.Equal("int", new DatabaseUtil(server.Server, "Raldaro", server.User, server.Password).GetColumnDataType("SY_OUTBOUND_QUEUE", "OBQ_ID"));
+        }
+
+        [Fact]
+        public void W7_An_error_outside_the_providers_steps_fails_the_run_and_is_logged()
+        {
+            Run(Connect(server, 0, "Raldaro").Concat(new[]
+            {
+                // A configuration without its package Directory: the provider cannot be built for it.
+                When(() => Grid() != null, () => ((UpgradeConfiguration)typeof(DbUpgradeWizardForm).GetProperty("UpgradeWork", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .GetValue(UpgradeWizard)).Databases[0].Directory = null),
+                Tick("DbUpgradeWizardStep1"),
+                Next(),
+                Tick("ResourceConfirmationWizardStep"),
+                Next(),
+                When(() => Page(UpgradeWizard) is DbUpgradeWizardStep3, () =>
+                {
+                    Form page = Page(UpgradeWizard);
+                    Assert.Equal("The database upgrade failed. Please review the log for details.", Find<Label>(page, "descriptionLbl").Text);
+                    Assert.Contains("ArgumentNullException", Find<TextBox>(page, "txtWorkDone").Text);
+                    Click(UpgradeWizard, "nextBtn");
+                })
+            }).ToArray());
         }
     }
 }
