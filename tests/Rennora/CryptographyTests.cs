@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography;
 using Rennora.Cryptography;
 using Rennora.Cryptography.RC4;
 using Xunit;
@@ -14,6 +15,7 @@ namespace Tests.Rennora
             string des = Crypto.EncryptString("hello", "12345678key");
             Assert.NotEqual("hello", des);
             Assert.Equal("hello", Crypto.DecryptString(des, "12345678key"));
+            Assert.Throws<CryptographicException>(() => Crypto.EncryptString("hello", "short"));
 
             Assert.Matches("^[0-9A-F]{32}$", KeyGenerator.CreateKey(16));
 
@@ -21,7 +23,8 @@ namespace Tests.Rennora
             string secret = machine.EncryptString("secret");
             Assert.NotEqual("", secret);
             Assert.Equal("secret", machine.DecryptString(secret));
-            Assert.Equal("", new MachineEncryption { KeyText = "other" }.DecryptString(secret));
+            Assert.Throws<CryptographicException>(() => new MachineEncryption { KeyText = "other" }.DecryptString(secret));
+            Assert.Equal("caf\u00e9", machine.DecryptString(machine.EncryptString("caf\u00e9")));
 
             var rc4 = new RC4Encyptor();
             string crypted = rc4.EncryptString("Plaintext", "Key");

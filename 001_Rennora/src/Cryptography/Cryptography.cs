@@ -16,6 +16,8 @@ namespace Rennora.Cryptography
         /// <param name="stringToDecrypt">The string to decrypt</param>
         /// <param name="sEncryptionKey">The key to use for decryption</param>
         /// <returns>string decrypted value</returns>
+        /// <exception cref="CryptographicException">The key is shorter than eight characters, the
+        /// string is not Base64, or the key does not decrypt it.</exception>
         static public string DecryptString(string stringToDecrypt, string sEncryptionKey)
         {
             byte[] key = { };
@@ -33,9 +35,9 @@ namespace Rennora.Cryptography
                 System.Text.Encoding encoding = System.Text.Encoding.UTF8;
                 return encoding.GetString(ms.ToArray());
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return string.Empty;
+                throw new CryptographicException("The string could not be decrypted.", ex);
             }
         }
         /// <summary>
@@ -44,6 +46,8 @@ namespace Rennora.Cryptography
         /// <param name="stringToEncrypt">The string to encrypt</param>
         /// <param name="sEncryptionKey">The key to use for encryption</param>
         /// <returns>string encrypted value</returns>
+        /// <exception cref="CryptographicException">The string is null or the key is shorter than
+        /// eight characters.</exception>
         static public string EncryptString(string stringToEncrypt, string sEncryptionKey)
         {
             byte[] key = { };
@@ -60,9 +64,9 @@ namespace Rennora.Cryptography
                 cs.FlushFinalBlock();
                 return Convert.ToBase64String(ms.ToArray());
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return string.Empty;
+                throw new CryptographicException("The string could not be encrypted.", ex);
             }
         }
     }

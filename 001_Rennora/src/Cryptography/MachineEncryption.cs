@@ -152,19 +152,19 @@ namespace Rennora.Cryptography
             string encryptText = "";
 
             DataProtector dataProtectUser = new DataProtector(DataProtector.Store.USE_MACHINE_STORE);
-            // Any failure is swallowed, including a null text or a KeyText that was never set. An
-            // empty result may mean failure.
+            // Any failure, including a null text or a KeyText that was never set, throws a
+            // CryptographicException that wraps the cause.
             try
             {
-                // ASCII turns characters above 127 into '?', so they do not survive a round trip.
-                byte[] userData = System.Text.Encoding.ASCII.GetBytes(text);
+                // UTF-8 keeps every character and gives ASCII text the same bytes as before.
+                byte[] userData = System.Text.Encoding.UTF8.GetBytes(text);
 
                 encryptText = System.Convert.ToBase64String(dataProtectUser.Encrypt(userData,
                     System.Text.Encoding.ASCII.GetBytes(KeyText)));
             }
-            catch
+            catch (Exception ex)
             {
-                encryptText = "";
+                throw new CryptographicException("The text could not be encrypted.", ex);
             }
             return encryptText;
         }
@@ -181,17 +181,17 @@ namespace Rennora.Cryptography
             DataProtector dataProtectUser = new DataProtector(DataProtector.Store.USE_MACHINE_STORE);
             try
             {
-                // Text that is not valid Base64 throws FormatException here and ends in the empty
-                // result.
+                // Text that is not valid Base64 throws FormatException here, which the catch wraps
+                // in a CryptographicException.
                 byte[] userData = System.Convert.FromBase64String(encryptText);
 
                 // KeyText must hold the same value it held when the text was encrypted.
-                text = System.Text.Encoding.ASCII.GetString(dataProtectUser.Decrypt(userData,
+                text = System.Text.Encoding.UTF8.GetString(dataProtectUser.Decrypt(userData,
                     System.Text.Encoding.ASCII.GetBytes(KeyText)));
             }
-            catch
+            catch (Exception ex)
             {
-                text = "";
+                throw new CryptographicException("The text could not be decrypted.", ex);
             }
             return text;
         }
