@@ -55,22 +55,21 @@ namespace Rennora.Imaging {
 		}
 
 		/// <summary>
-		/// Image.FromStream needs its stream for the life of the image, yet this stream is disposed
-		/// on return, so later saves or frame access can fail.
+		/// Image.FromStream needs its stream for the life of the image, so the stream is left open
+		/// for the image to hold; later saves and frame access read from it.
 		/// </summary>
 		public static System.Drawing.Image ConvertBase64StringToImage(string imageString) {
 			System.Drawing.Image img;
-			using (MemoryStream ms = new MemoryStream(ConvertBase64StringToBuffer(imageString))) {
-				img = System.Drawing.Image.FromStream(ms, true);
-			}
+			MemoryStream ms = new MemoryStream(ConvertBase64StringToBuffer(imageString));
+			img = System.Drawing.Image.FromStream(ms, true);
 			return img;
 		}
 
 		public static System.Drawing.Image ConvertBufferToImage(byte[] imageString) {
 			System.Drawing.Image img;
-			using (MemoryStream ms = new MemoryStream(imageString)) {
-				img = System.Drawing.Image.FromStream(ms, true);
-			}
+			// Left open, as above: the image reads its stream for as long as it lives.
+			MemoryStream ms = new MemoryStream(imageString);
+			img = System.Drawing.Image.FromStream(ms, true);
 			return img;
 		}
 
@@ -132,7 +131,6 @@ namespace Rennora.Imaging {
 			Bitmap image = new Bitmap(size.Width, size.Height);
 			using (Pen pen = new Pen(Color.Black, lineWidth))
 			using (Brush brush = new SolidBrush(Color.White)) {
-				// This Graphics object is not disposed here.
 				Graphics gp = Graphics.FromImage(image);
 				gp.FillRectangle(brush, new Rectangle(0, 0, image.Width, image.Height));
 				foreach (Line line in lines) {
@@ -142,6 +140,7 @@ namespace Rennora.Imaging {
 						gp.DrawLines(pen, points);
 					}
 				}
+				gp.Dispose();
 			}
 			return image;
 		}
