@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Rennora.Caching;
 using Rennora.Collections;
@@ -70,7 +72,7 @@ namespace Tests.Rennora
         }
 
         [Fact]
-        public void L8_ReflectionUtils_SetAndGetProperty()
+        public async Task L8_ReflectionUtils_SetAndGetProperty()
         {
             var item = new Item();
             object value;
@@ -80,6 +82,11 @@ namespace Tests.Rennora
             Assert.False(ReflectionUtils.SetPropertyValue(item, "Id", 1));
             Assert.False(ReflectionUtils.GetPropertyValue(item, "Missing", out value));
             Assert.Null(value);
+
+            // Two threads make the first lookups on the same fresh types at once.
+            Type[] types = new[] { typeof(Uri), typeof(System.Xml.XmlDocument), typeof(System.Data.DataSet), typeof(System.Web.HttpContext) }.SelectMany(t => t.Assembly.GetTypes()).ToArray();
+            Task[] lookups = Enumerable.Range(0, 2).Select(_ => Task.Factory.StartNew(() => { PropertyInfo p; foreach (Type t in types) ReflectionUtils.TryGetTypeProperty(t, "Length", out p); }, TaskCreationOptions.LongRunning)).ToArray();
+            await Task.WhenAll(lookups);
         }
     }
 }

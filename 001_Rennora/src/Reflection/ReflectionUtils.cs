@@ -18,23 +18,25 @@ namespace Rennora.Reflection {
 		}
 
 		/// <summary>
-		/// The shared dictionaries are read and written without a lock, so concurrent first lookups
-		/// on one type can race.
+		/// The shared dictionaries are read and written under a lock on the cache, so concurrent
+		/// first lookups on one type add it once.
 		/// </summary>
 		public static bool TryGetTypeProperty(Type t, string propertyName, out PropertyInfo property) {
 			Dictionary<string, PropertyInfo> propertyList;
-			if (!cachedProperties.TryGetValue(t, out propertyList)) {
-				propertyList = new Dictionary<string, PropertyInfo>();
-				cachedProperties.Add(t, propertyList);
-			}
-			if (!propertyList.TryGetValue(propertyName, out property)) {
-				// Only public instance properties are found; a missing name is looked up again on
-				// every call because null is not cached.
-				property = t.GetProperty(propertyName);
-				if (property != null) {
-					propertyList.Add(propertyName, property);
+			lock (cachedProperties) {
+				if (!cachedProperties.TryGetValue(t, out propertyList)) {
+					propertyList = new Dictionary<string, PropertyInfo>();
+					cachedProperties.Add(t, propertyList);
 				}
-			}		
+				if (!propertyList.TryGetValue(propertyName, out property)) {
+					// Only public instance properties are found; a missing name is looked up again on
+					// every call because null is not cached.
+					property = t.GetProperty(propertyName);
+					if (property != null) {
+						propertyList.Add(propertyName, property);
+					}
+				}
+			}
 			return (property != null);
 		}
 
