@@ -73,7 +73,7 @@ namespace Tests.Rennora
         [Fact]
         public void L12_Round_HalfUp_AlsoWhenTheDigitIsZero()
         {
-            Assert.Equal(new[] { 8, 4, 1.1, 4.1, 2.35, 7, -2.34 }, new[] { NumericUtils.Round(7.6, 0), NumericUtils.Round(3.5, 0), NumericUtils.Round(1.05, 1),
+            Assert.Equal(new[] { 8, 4, 1.1, 4.1, 2.35, 7, -2.35 }, new[] { NumericUtils.Round(7.6, 0), NumericUtils.Round(3.5, 0), NumericUtils.Round(1.05, 1),
                 NumericUtils.Round(4.07, 1), NumericUtils.Round(2.345, 2), NumericUtils.Round(7.2, 0), NumericUtils.Round(-2.345, 2) }.Select(r => Math.Round(r, 9)));
         }
 
@@ -85,6 +85,7 @@ namespace Tests.Rennora
             Assert.Equal("", StringUtils.SafeString(DBNull.Value));
             Assert.Equal("ell", StringUtils.SubString("hello", 1, 3));
             Assert.Equal("hello", StringUtils.SubString("hello", -4, 99));
+            Assert.Equal("", StringUtils.SubString("hello", 7, 9) + StringUtils.SubString("hello", 3, 1));
             Assert.True(StringUtils.GetBoolFromYNString("y"));
             Assert.Equal("&lt;b&gt;", StringUtils.FormatForHTML("<b>"));
 
@@ -131,6 +132,8 @@ namespace Tests.Rennora
             Assert.Equal("a", user);
             Assert.Equal("b", password);
             Assert.Equal(DatabaseType.dbMSSQL, AdoNetTASKTalkAdapter.GetDatabaseType("unknown"));
+            AdoNetTASKTalkAdapter.ToConfiguration("uid=a=1;pwd=b=2", out user, out password);
+            Assert.Equal("a=1 b=2", user + " " + password);
 
             var serializer = new XmlSerializer(typeof(Configuration));
             var writer = new StringWriter();

@@ -14,6 +14,8 @@ namespace Rennora.Utility
         /// </summary>
         public static double Round(double val, int decimals)
         {
+            // A negative value rounds as its magnitude does, so its halves also go away from zero.
+            if (val < 0) { return -NumericUtils.Round(-val, decimals); }
             double multiplier = Math.Pow(10, decimals);
 
             double numberBeforeRound = NumericUtils.Fraction(val) * multiplier;

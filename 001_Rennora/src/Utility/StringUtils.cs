@@ -49,13 +49,17 @@ namespace Rennora.Utility
                         temp = highest;
                     }
 
-                    retVal = s.Substring(counter, (temp - counter) + 1);
+                    // A start past the end or past endIndex leaves the result empty.
+                    if (counter <= temp)
+                    {
+                        retVal = s.Substring(counter, (temp - counter) + 1);
+                    }
                 }
                 else
                 {
                     // When s is empty, the result is spaces of the requested length. Example: 0, 2
-                    // gives three spaces.
-                    retVal = s.PadRight(temp - counter + 1, ' ');
+                    // gives three spaces; an endIndex below startIndex gives "".
+                    retVal = s.PadRight(Math.Max(temp - counter + 1, 0), ' ');
                 }
 
                 return retVal;

@@ -31,7 +31,8 @@ namespace Rennora.Utility.TaskTalk
 
             foreach (string s in splitString)
             {
-                tempArr = s.Split(splitChar);
+                // Split at the first '=' only, so a value that holds '=' stays whole.
+                tempArr = s.Split(new char[] { splitChar }, 2);
                 // Keys are matched lower-cased and trimmed, so "User ID" and "user id" are treated
                 // alike. Values are taken as written.
                 tempVal = tempArr[0].ToLower().Trim();
