@@ -94,6 +94,7 @@ namespace Rennora.Rules.Data {
 					results.Add(rr);
 				}
 			} finally {
+				command.Dispose();
 				if (!previouslyOpened) {
 					this.connection.Close();
 				}

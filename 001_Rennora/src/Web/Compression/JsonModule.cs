@@ -4,6 +4,7 @@ namespace Rennora.Web.Compression
     using System.Web;
     using System.IO.Compression;
     using System.Globalization;
+    using System.Text.RegularExpressions;
 
     /// <summary>
     /// JSON Compression
@@ -48,21 +49,28 @@ namespace Rennora.Web.Compression
                     string acceptEncoding = request.Headers["Accept-Encoding"];
                     if (!string.IsNullOrEmpty(acceptEncoding)) {
                         acceptEncoding = acceptEncoding.ToLower(CultureInfo.InvariantCulture);
-                        // gzip wins when both codings are listed. This is a substring test, so
-                        // quality values such as "gzip;q=0" still count as accepted.
-                        if (acceptEncoding.Contains("gzip")) {
+                        // gzip wins when both codings are listed. A coding listed with a zero
+                        // quality value, such as "gzip;q=0", is refused and not used.
+                        if (acceptEncoding.Contains("gzip") && !Refused(acceptEncoding, "gzip")) {
                             // The filter and the Content-Encoding header must be set together, or
                             // the client gets bytes it cannot decode.
                             response.Filter = new GZipStream(response.Filter, CompressionMode.Compress);
                             response.AddHeader("Content-Encoding", "gzip");
                         }
-                        else if (acceptEncoding.Contains("deflate")) {
+                        else if (acceptEncoding.Contains("deflate") && !Refused(acceptEncoding, "deflate")) {
                             response.Filter = new DeflateStream(response.Filter, CompressionMode.Compress);
                             response.AddHeader("Content-Encoding", "deflate");
                         }
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// True when the lower-cased Accept-Encoding header lists the coding with quality zero.
+        /// </summary>
+        private static bool Refused(string acceptEncoding, string coding) {
+            return Regex.IsMatch(acceptEncoding, @"(^|,)\s*" + coding + @"\s*;\s*q\s*=\s*0(\.0*)?\s*(,|$)");
         }
     }
 }
