@@ -40,7 +40,7 @@ namespace Tests.Rennora
             Assert.Throws<ArgumentNullException>(() => new DataException(new object[0], "NO_SUCH_KEY"));
         }
 
-        public class Address { public string City; }
+        public class Address { public string City; public string Zip { get; set; } }
 
         public class Person
         {
@@ -53,7 +53,8 @@ namespace Tests.Rennora
 
         public class Customer
         {
-            [MapSubProperties("City", "CITY")] public Address Address = new Address();
+            [MapSubProperties("City", "CITY"), MapSubProperties("Zip", "ZIP")] public Address Address = new Address();
+            [MapSubProperties("Zip", "ZIP")] public Address Home { get; set; } = new Address();
             [MapProperty("NAME")] public string Name;
         }
 
@@ -72,7 +73,7 @@ namespace Tests.Rennora
 
         static IDataReader Read(params string[] columns)
         {
-            var values = new Dictionary<string, object> { { "NAME", " ann " }, { "AGE", 42 }, { "ACTIVE", "Y" }, { "SITE", "http://x.org/" }, { "CITY", "Oslo" } };
+            var values = new Dictionary<string, object> { { "NAME", " ann " }, { "AGE", 42 }, { "ACTIVE", "Y" }, { "SITE", "http://x.org/" }, { "CITY", "Oslo" }, { "ZIP", "0150" } };
             var table = new DataTable();
             foreach (string c in columns) table.Columns.Add(c, values[c].GetType());
             table.Rows.Add(columns.Select(c => values[c]).ToArray());
@@ -109,8 +110,10 @@ namespace Tests.Rennora
             Assert.Null(person.Note);
 
             var customer = new Customer();
-            Assert.True(Mapper.MapDataReaderToObject(Read("NAME", "AGE", "ACTIVE", "SITE", "CITY"), customer));
+            Assert.True(Mapper.MapDataReaderToObject(Read("NAME", "AGE", "ACTIVE", "SITE", "CITY", "ZIP"), customer));
             Assert.Equal("Oslo", customer.Address.City);
+            Assert.Equal("0150", customer.Address.Zip);
+            Assert.Equal("0150", customer.Home.Zip);
 
             Assert.True(Mapper.MapValueToObjectProperty(person, "AGE", 7));
             object value;

@@ -141,12 +141,13 @@ namespace Rennora.Data.Mapping
 						    IndexedMapItem mi = new IndexedMapItem();
 
 						    mi.Mapping = mspa.Mapping;
-						    mi.Mapping.SetTranslationCallback = setTranslationCallback;
 						    mi.ObjectMember = field;
 
 						    if (LookupFieldIndex(mi, dataReader))
 						    {
-						        mi.Member = field.GetValue(obj).GetType().GetField(mspa.PropertyName);
+						        Type subType = field.GetValue(obj).GetType();
+						        mi.Member = (MemberInfo)subType.GetField(mspa.PropertyName) ?? subType.GetProperty(mspa.PropertyName);
+						        mi.Mapping.SetTranslationCallback = GetSetterTranslationCallback(mi.Member is FieldInfo ? ((FieldInfo)mi.Member).FieldType : ((PropertyInfo)mi.Member).PropertyType);
 						        map.Add(mi);
 						    }
 						}
@@ -184,12 +185,13 @@ namespace Rennora.Data.Mapping
                             IndexedMapItem mi = new IndexedMapItem();
 
                             mi.Mapping = mpa.Mapping;
-                            mi.Mapping.SetTranslationCallback = setTranslationCallback;
                             mi.ObjectMember = property;
 
                             if (LookupFieldIndex(mi, dataReader))
                             {
-                                mi.Member = property.GetValue(obj, null).GetType().GetField(mpa.PropertyName);
+                                Type subType = property.GetValue(obj, null).GetType();
+                                mi.Member = (MemberInfo)subType.GetField(mpa.PropertyName) ?? subType.GetProperty(mpa.PropertyName);
+                                mi.Mapping.SetTranslationCallback = GetSetterTranslationCallback(mi.Member is FieldInfo ? ((FieldInfo)mi.Member).FieldType : ((PropertyInfo)mi.Member).PropertyType);
                                 map.Add(mi);
                             }
                         }
@@ -420,7 +422,7 @@ namespace Rennora.Data.Mapping
 			}
 			catch(ArgumentException ex)
 			{
-				throw new MappingException(string.Format("Unable to map {0} to field {1}.{2} of type {3}", val.GetType().ToString(), obj.GetType().ToString(), field.Name, field.FieldType.ToString()), ex);
+				throw new MappingException(string.Format("Unable to map {0} to field {1}.{2} of type {3}", val == null ? "null" : val.GetType().ToString(), obj.GetType().ToString(), field.Name, field.FieldType.ToString()), ex);
 			}
 		}
 
@@ -487,7 +489,7 @@ namespace Rennora.Data.Mapping
             }
 			catch(ArgumentException ex)
 			{
-				throw new MappingException(string.Format("Unable to map {0} to property {1}.{2} of type {3}", val.GetType().ToString(), obj.GetType().ToString(), property.Name, property.PropertyType.ToString()), ex);
+				throw new MappingException(string.Format("Unable to map {0} to property {1}.{2} of type {3}", val == null ? "null" : val.GetType().ToString(), obj.GetType().ToString(), property.Name, property.PropertyType.ToString()), ex);
 			}
 		}
 
@@ -537,7 +539,7 @@ namespace Rennora.Data.Mapping
 			}
 			catch(ArgumentException ex)
 			{
-				throw new MappingException(string.Format("Unable to map {0} from field {1}.{2} of type {3}", val.GetType().ToString(), obj.GetType().ToString(), field.Name, field.FieldType.ToString()), ex);
+				throw new MappingException(string.Format("Unable to map {0} from field {1}.{2} of type {3}", val == null ? "null" : val.GetType().ToString(), obj.GetType().ToString(), field.Name, field.FieldType.ToString()), ex);
 			}
 		}
 
@@ -587,7 +589,7 @@ namespace Rennora.Data.Mapping
 			}
 			catch(ArgumentException ex)
 			{
-				throw new MappingException(string.Format("Unable to map {0} from property {1}.{2} of type {3}", val.GetType().ToString(), obj.GetType().ToString(), property.Name, property.PropertyType.ToString()), ex);
+				throw new MappingException(string.Format("Unable to map {0} from property {1}.{2} of type {3}", val == null ? "null" : val.GetType().ToString(), obj.GetType().ToString(), property.Name, property.PropertyType.ToString()), ex);
 			}
 		}
 
