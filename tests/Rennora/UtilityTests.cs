@@ -117,6 +117,7 @@ namespace Tests.Rennora
         public void L13_Validator_MessagesFromResources()
         {
             Assert.True(Validator.Validate(new Account()));
+            Assert.True(Validator.Validate(new Account { Code = null }));
             Assert.Equal("Name is required.", Assert.Throws<ValidationException>(() => Validator.Validate(new Account { Name = "" })).Message);
             Assert.Equal("Code must be at most 3 characters long: 'ABCD' is too long.", Assert.Throws<ValidationException>(() => Validator.Validate(new Account { Code = "ABCD" })).Message);
             Assert.Equal("Pin must be at least 2 characters long: '1' is too short.", Assert.Throws<ValidationException>(() => Validator.Validate(new Account { Pin = "1" })).Message);

@@ -81,7 +81,7 @@ namespace Rennora.Utility
         }
         public override bool Validate(object obj, FieldInfo field)
         {
-            if (field.GetValue(obj).ToString().Length > MaxLength)
+            if (Convert.ToString(field.GetValue(obj)).Length > MaxLength)
             {
                 throw new ValidationException(Resources.InvalidMaxLengthMsg,
                     new object[] {field.Name, MaxLength, field.GetValue(obj)});
@@ -106,7 +106,7 @@ namespace Rennora.Utility
 
         public override bool Validate(object obj, FieldInfo field)
         {
-            if (field.GetValue(obj).ToString().Length < MinLength)
+            if (Convert.ToString(field.GetValue(obj)).Length < MinLength)
             {
                 throw new ValidationException(Resources.InvalidMinLengthMsg,
                     new object[] {field.Name, MinLength, field.GetValue(obj)});
