@@ -39,6 +39,13 @@ namespace Tests.Rennora
             Assert.Null(parameters.FindItemByName("Other"));
             Assert.Throws<ArgumentException>(() => parameters.Add(Parameter.IntParameter("Count", "n", 4)));
             Assert.Equal(2, parameters.Count);
+            Assert.Equal("http://x/", new Parameter("Site", "u", typeof(Uri), new Uri("http://x/")).AsString);
+            Assert.Null(new Parameter { AsString = null }.Value);
+            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            var stream = new MemoryStream();
+            formatter.Serialize(stream, parameters["Count"]);
+            stream.Position = 0;
+            Assert.Equal(3, ((Parameter)formatter.Deserialize(stream)).AsInt);
         }
 
         [Fact]

@@ -1,8 +1,11 @@
+using System;
+
 namespace Rennora.Utility.Collections
 {
 	/// <summary>
 	/// Base for items looked up by name. ID stays at -1 until it is assigned.
 	/// </summary>
+	[ Serializable() ]
 	public class NamedItemBase
 	{
         /// <summary>

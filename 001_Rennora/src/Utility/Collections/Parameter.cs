@@ -47,7 +47,7 @@ namespace Rennora.Utility.Collections
 			Type type,
 			object value) : this(name,
 			description,
-			type.ToString(),
+			type.AssemblyQualifiedName,
 			value)
 		{
 		}
@@ -150,9 +150,9 @@ namespace Rennora.Utility.Collections
 
 				// The type is inferred only when none is set. Once set, later values of another
 				// type do not change TypeName.
-				if(this.TypeName == null)
+				if(this.TypeName == null && this.value != null)
 				{
-					this.TypeName = this.value.GetType().ToString();
+					this.TypeName = this.value.GetType().AssemblyQualifiedName;
 				}
 			}
 		}
@@ -167,13 +167,14 @@ namespace Rennora.Utility.Collections
 			{
 				defaultValue = value;
 
-				if(this.TypeName == null)
+				if(this.TypeName == null && defaultValue != null)
 				{
-					this.TypeName = defaultValue.GetType().ToString();
+					this.TypeName = defaultValue.GetType().AssemblyQualifiedName;
 				}
 			}
 		}
 
+        [System.Xml.Serialization.XmlIgnore]
 		public string AsString
 		{
 			get
