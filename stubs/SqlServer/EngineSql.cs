@@ -336,7 +336,12 @@ namespace SqlServerStandIn
                 i++;
                 return new St { K = 'B', Body = List(true) };
             }
-            if (IsModule(i)) { var m = new St { K = 'M', S = i, E = n }; i = n; return m; }
+            if (IsModule(i))
+            {
+                // As on SQL Server, a CREATE or ALTER of a module must be the first statement of its batch.
+                if (i != first) throw new SqlError(111, "'" + f.T.ToUpperInvariant() + " " + t[t[i + 1].W("OR") ? i + 3 : i + 1].T.ToUpperInvariant() + "' must be the first statement in a query batch.") { Line = f.Line };
+                var m = new St { K = 'M', S = i, E = n }; i = n; return m;
+            }
             if (f.K != TK.Word || f.W("ELSE") || f.W("END") || !TSql.Starts.Contains(f.T) && i != first) throw Err(i);
             int s = i;
             i = Scan(f.T.ToUpperInvariant(), i + 1);
