@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Rennora.TASKMobile.Utilities.DbUpgradeTools;
 
 namespace RaldaRo.DbUpgrade.SqlPackage
@@ -58,8 +59,12 @@ namespace RaldaRo.DbUpgrade.SqlPackage
 
                 // This PRINT reaches HandleStatusUpdate as an info message, which names the file
                 // and advances the percentage.
+                // GO lines end the batches, so each file runs as a batch of its own and a CREATE of a
+                // procedure, view, function or trigger comes first in its batch.
                 compliantScriptsStringBuilder.AppendLine("PRINT('Running " + new FileInfo(scriptFile).Name + "');");
+                compliantScriptsStringBuilder.AppendLine("GO");
                 compliantScriptsStringBuilder.AppendLine(File.ReadAllText(scriptFile));
+                compliantScriptsStringBuilder.AppendLine("GO");
             }
 
             if (compliantScriptsStringBuilder.Length > 0)
@@ -96,12 +101,17 @@ namespace RaldaRo.DbUpgrade.SqlPackage
                     con.InfoMessage += HandleStatusUpdate;
                     foreach (var script in scripts)
                     {
-                        using (var command = new SqlCommand(script, con))
+                        // SqlClient sends a command as one batch, so a block runs batch by batch
+                        // between its GO lines.
+                        foreach (var batch in Regex.Split(script, @"^[ \t]*GO[ \t]*\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Where(b => !string.IsNullOrWhiteSpace(b)))
                         {
-                            // 6000 seconds per block; the same value is passed to the schema
-                            // publish as CommandTimeout.
-                            command.CommandTimeout = 6000;
-                            command.ExecuteNonQuery();
+                            using (var command = new SqlCommand(batch, con))
+                            {
+                                // 6000 seconds per batch; the same value is passed to the schema
+                                // publish as CommandTimeout.
+                                command.CommandTimeout = 6000;
+                                command.ExecuteNonQuery();
+                            }
                         }
                     }
                 }

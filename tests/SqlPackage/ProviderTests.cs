@@ -40,6 +40,10 @@ namespace Tests.SqlPackage
                 Assert.StartsWith("Running a.sql", status[0].Item1);
                 Assert.StartsWith("Running b.sql", status[1].Item1);
                 Assert.Equal(7, db.Scalar("Raldaro", "SELECT X FROM P1_T"));
+
+                // A CREATE PROCEDURE must be the first statement of its batch, after the file's PRINT.
+                RunScripts(db, "c.sql", "CREATE PROCEDURE P1_P AS SELECT X FROM P1_T;");
+                Assert.Equal(7, db.Scalar("Raldaro", "EXEC P1_P"));
             }
         }
 
