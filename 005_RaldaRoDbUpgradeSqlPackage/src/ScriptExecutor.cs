@@ -61,7 +61,7 @@ namespace RaldaRo.DbUpgrade.SqlPackage
                 // and advances the percentage.
                 // GO lines end the batches, so each file runs as a batch of its own and a CREATE of a
                 // procedure, view, function or trigger comes first in its batch.
-                compliantScriptsStringBuilder.AppendLine("PRINT('Running " + new FileInfo(scriptFile).Name + "');");
+                compliantScriptsStringBuilder.AppendLine("PRINT('Running " + new FileInfo(scriptFile).Name.Replace("'", "''") + "');");
                 compliantScriptsStringBuilder.AppendLine("GO");
                 compliantScriptsStringBuilder.AppendLine(File.ReadAllText(scriptFile));
                 compliantScriptsStringBuilder.AppendLine("GO");
@@ -82,7 +82,7 @@ namespace RaldaRo.DbUpgrade.SqlPackage
                 nonCompliantScriptBuilder.AppendLine("PRINT('The following scripts are not SQL Azure compliant and have been skipped:');");                
                 foreach (var nonCompliantScript in nonCompliantScripts)
                 {
-                    nonCompliantScriptBuilder.AppendLine("PRINT('" + new FileInfo(nonCompliantScript).Name + "');");
+                    nonCompliantScriptBuilder.AppendLine("PRINT('" + new FileInfo(nonCompliantScript).Name.Replace("'", "''") + "');");
                 }
                 Blocks.Add(nonCompliantScriptBuilder.ToString());
             }
