@@ -19,7 +19,7 @@ namespace RaldaRo.DbUpgrade.SqlPackage
 
         protected List<string> Blocks = new List<string>();
 
-        private int percent;
+        protected int percent;
 
         protected BaseComparer()
         {
@@ -40,12 +40,9 @@ namespace RaldaRo.DbUpgrade.SqlPackage
             if (!string.IsNullOrEmpty(e.Message))
             {
                 logger.AppendLine(e.Message);
-                // Each non-empty server message adds 100 / Blocks.Count percent, using integer
-                // division: with 3 blocks each adds 33. More messages than blocks push the total
-                // past 100, and an empty Blocks list throws DivideByZeroException.
-                percent += 100 / Blocks.Count;
             }
-            // Raised even for an empty message, which then carries the unchanged percent.
+            // Raised even for an empty message. The percent is the share of the blocks run so far,
+            // the current one included (100 / blocks each, using integer division: 33 with 3 blocks).
             OnStatusUpdateEventArgs(e.Message);
         }
 

@@ -57,8 +57,7 @@ namespace RaldaRo.DbUpgrade.SqlPackage
                     compliantScriptsStringBuilder.Remove(0, compliantScriptsStringBuilder.Length);
                 }
 
-                // This PRINT reaches HandleStatusUpdate as an info message, which names the file
-                // and advances the percentage.
+                // This PRINT reaches HandleStatusUpdate as an info message, which names the file.
                 // GO lines end the batches, so each file runs as a batch of its own and a CREATE of a
                 // procedure, view, function or trigger comes first in its batch.
                 compliantScriptsStringBuilder.AppendLine("PRINT('Running " + new FileInfo(scriptFile).Name.Replace("'", "''") + "');");
@@ -101,6 +100,8 @@ namespace RaldaRo.DbUpgrade.SqlPackage
                     con.InfoMessage += HandleStatusUpdate;
                     foreach (var script in scripts)
                     {
+                        // Each block adds its share of the percentage, which its messages report.
+                        percent += 100 / scripts.Count;
                         // SqlClient sends a command as one batch, so a block runs batch by batch
                         // between its GO lines.
                         foreach (var batch in Regex.Split(script, @"^[ \t]*GO[ \t]*\r?$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Where(b => !string.IsNullOrWhiteSpace(b)))

@@ -33,8 +33,7 @@ namespace RaldaRo.DbUpgrade.SqlPackage
 
         public override void ExecuteScripts(List<string> scriptFiles)
         {
-            // A null or empty list returns without opening a connection; an empty block list would
-            // also divide by zero in the progress calculation.
+            // A null or empty list returns without opening a connection.
             if (scriptFiles == null || scriptFiles.Count == 0) return;
 
             var executor = new ScriptExecutor(scriptFiles, DbConfig.Connection.Server, DbConfig.Connection.Database,
