@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.CodeDom.Compiler;
+using System.Threading.Tasks;
+using Microsoft.CSharp;
 using RaldaRo.DbUpgrade.SqlPackage;
 using Rennora.TASKMobile.Utilities.DbUpgradeTools;
 using Tests.DbUpgradeTools;
@@ -96,6 +99,22 @@ namespace Tests.SqlPackage
                 Assert.Contains("finished with exit code 1, Output: ", e.Message);
                 Assert.Contains("Errors: *** Could not deploy package.", e.Message);
                 Assert.Contains("Login failed for user 'sa'", e.Message);
+
+                // A tool that writes more errors than a pipe holds, run from the working directory.
+                string cwd = Environment.CurrentDirectory, tool = Path.Combine(db.DataFolder, "SqlPackage.Cli", "sqlpackage.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(tool));
+                new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { GenerateExecutable = true, OutputAssembly = tool },
+                    "class P { static int Main() { System.Console.Error.Write(new string('x', 100000)); return 1; } }");
+                Environment.CurrentDirectory = db.DataFolder;
+                try
+                {
+                    var hang = Assert.Throws<AggregateException>(() => Task.Run(() => Publish(config)).Wait(TimeSpan.FromSeconds(30)));
+                    Assert.Contains("exit code 1, Output: , Errors: " + new string('x', 100000), hang.InnerException.Message);
+                }
+                finally
+                {
+                    Environment.CurrentDirectory = cwd;
+                }
             }
         }
     }
