@@ -38,7 +38,7 @@ namespace RaldaRo.DbUpgrade.SqlPackage
 
         public void Execute(IDbUpgradeProvider upgradeProvider, DatabaseConfiguration dbConfig, StringBuilder logger, Action<string, int> updateStatusCallback, params DbUpgradeOptions[] options)
         {
-            using (var process = new Process  
+            using var process = new Process  
             {
                 StartInfo = new ProcessStartInfo  
                 {
@@ -50,54 +50,52 @@ namespace RaldaRo.DbUpgrade.SqlPackage
                     RedirectStandardError = true,
                     RedirectStandardOutput = true,
                 }
-            })
+            };
+            var stdOutput = new StringBuilder();
+            var stdError = new StringBuilder();
+            process.OutputDataReceived += (sender, args) =>
             {
-                var stdOutput = new StringBuilder();
-                var stdError = new StringBuilder();
-                process.OutputDataReceived += (sender, args) =>
+                // The end of the output arrives as a null line.
+                if (args.Data == null) return;
+                stdOutput.AppendLine(args.Data);
+                if (updateStatusCallback != null)
                 {
-                    // The end of the output arrives as a null line.
-                    if (args.Data == null) return;
-                    stdOutput.AppendLine(args.Data);
-                    if (updateStatusCallback != null)
-                    {
-                        // Every output line reports a fixed 50 percent, because the tool's output
-                        // carries no progress figure.
-                        updateStatusCallback(args.Data, 50);
-                    }
-                    else
-                    {
-                        Console.WriteLine(args.Data);
-                    }
-                }; 
-                process.ErrorDataReceived += (sender, args) =>
+                    // Every output line reports a fixed 50 percent, because the tool's output
+                    // carries no progress figure.
+                    updateStatusCallback(args.Data, 50);
+                }
+                else
                 {
-                    if (args.Data != null) stdError.AppendLine(args.Data);
-                };
+                    Console.WriteLine(args.Data);
+                }
+            }; 
+            process.ErrorDataReceived += (sender, args) =>
+            {
+                if (args.Data != null) stdError.AppendLine(args.Data);
+            };
 
-                try
-                {
-                    process.Start();
-                    // Both streams are read asynchronously, so the tool never waits on a full pipe;
-                    // standard error is reported only when the exit code is non-zero.
-                    process.BeginOutputReadLine();
-                    process.BeginErrorReadLine();
-                    process.WaitForExit();
-                }
-                catch (Exception ex)
-                {
-                    // Start or wait failures, such as a missing executable, are wrapped with the tool
-                    // name.
-                    throw new Exception(string.Format("Error while executing {0}: {1}", sqlPackageExeFilename, ex));
-                }
+            try
+            {
+                process.Start();
+                // Both streams are read asynchronously, so the tool never waits on a full pipe;
+                // standard error is reported only when the exit code is non-zero.
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                process.WaitForExit();
+            }
+            catch (Exception ex)
+            {
+                // Start or wait failures, such as a missing executable, are wrapped with the tool
+                // name.
+                throw new Exception(string.Format("Error while executing {0}: {1}", sqlPackageExeFilename, ex));
+            }
 
-                if (process.ExitCode != 0)
-                {
-                    string stdErr = stdError.ToString();
-                    if (!string.IsNullOrWhiteSpace(stdErr)) Console.WriteLine("Errors: " + stdErr);
-                    else stdErr = "None";
-                    throw new Exception(string.Format("{0} finished with exit code {1}, Output: {2}, Errors: {3}", sqlPackageExeFilename, process.ExitCode, stdOutput, stdErr));
-                }
+            if (process.ExitCode != 0)
+            {
+                string stdErr = stdError.ToString();
+                if (!string.IsNullOrWhiteSpace(stdErr)) Console.WriteLine("Errors: " + stdErr);
+                else stdErr = "None";
+                throw new Exception(string.Format("{0} finished with exit code {1}, Output: {2}, Errors: {3}", sqlPackageExeFilename, process.ExitCode, stdOutput, stdErr));
             }
         }
 
