@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -110,21 +111,11 @@ namespace Tests.Wizard
             File.WriteAllText(Path.Combine(scripts, "broken.sql"), "ALTER TABLE NO_SUCH_TABLE ADD X int");
             try
             {
-                Run(Connect(server, 0, "Raldaro").Concat(new[]
+                Run(Connect(server, 0, "Raldaro").Concat(UpgradeFails(log =>
                 {
-                    Tick("DbUpgradeWizardStep1"),
-                    Next(),
-                    Tick("ResourceConfirmationWizardStep"),
-                    Next(),
-                    When(() => Page(UpgradeWizard) is DbUpgradeWizardStep3, () =>
-                    {
-                        Form page = Page(UpgradeWizard);
-                        Assert.Equal("The database upgrade failed. Please review the log for details.", Find<Label>(page, "descriptionLbl").Text);
-                        Assert.Contains("NO_SUCH_TABLE", Find<TextBox>(page, "txtWorkDone").Text);
-                        Assert.DoesNotContain("Starting Schema Upgrade", Find<TextBox>(page, "txtWorkDone").Text);
-                        Click(UpgradeWizard, "nextBtn");
-                    })
-                }).ToArray());
+                    Assert.Contains("NO_SUCH_TABLE", log);
+                    Assert.DoesNotContain("Starting Schema Upgrade", log);
+                })).ToArray());
             }
             finally
             {
@@ -136,23 +127,28 @@ namespace Tests.Wizard
         [Fact]
         public void W7_An_error_outside_the_providers_steps_fails_the_run_and_is_logged()
         {
+            // A configuration without its package Directory: the provider cannot be built for it.
             Run(Connect(server, 0, "Raldaro").Concat(new[]
             {
-                // A configuration without its package Directory: the provider cannot be built for it.
                 When(() => Grid() != null, () => ((UpgradeConfiguration)typeof(DbUpgradeWizardForm).GetProperty("UpgradeWork", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .GetValue(UpgradeWizard)).Databases[0].Directory = null),
-                Tick("DbUpgradeWizardStep1"),
-                Next(),
-                Tick("ResourceConfirmationWizardStep"),
-                Next(),
-                When(() => Page(UpgradeWizard) is DbUpgradeWizardStep3, () =>
-                {
-                    Form page = Page(UpgradeWizard);
-                    Assert.Equal("The database upgrade failed. Please review the log for details.", Find<Label>(page, "descriptionLbl").Text);
-                    Assert.Contains("ArgumentNullException", Find<TextBox>(page, "txtWorkDone").Text);
-                    Click(UpgradeWizard, "nextBtn");
-                })
-            }).ToArray());
+                    .GetValue(UpgradeWizard)).Databases[0].Directory = null)
+            }).Concat(UpgradeFails(log => Assert.Contains("ArgumentNullException", log))).ToArray());
         }
+
+        /// <summary>Runs the upgrade of the selected database and checks the failure page and its log.</summary>
+        static IEnumerable<Func<bool>> UpgradeFails(Action<string> checkLog) => new[]
+        {
+            Tick("DbUpgradeWizardStep1"),
+            Next(),
+            Tick("ResourceConfirmationWizardStep"),
+            Next(),
+            When(() => Page(UpgradeWizard) is DbUpgradeWizardStep3, () =>
+            {
+                Form page = Page(UpgradeWizard);
+                Assert.Equal("The database upgrade failed. Please review the log for details.", Find<Label>(page, "descriptionLbl").Text);
+                checkLog(Find<TextBox>(page, "txtWorkDone").Text);
+                Click(UpgradeWizard, "nextBtn");
+            })
+        };
     }
 }
